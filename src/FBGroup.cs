@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Data.OleDb;
+using SqliteResult = SqliteErrorCode;
 
 /// <summary>
 /// One title within a group, remembering the group object it was read from.
@@ -117,6 +118,26 @@ public partial class dbGroupInfo : IComparable
 
             return retval;
         }
+        set
+        {
+            database d = null;
+            SqliteQuery q = null;
+            Int32 hr;
+
+            d = new database();
+
+            q = d.Prepare(@"UPDATE defined_groups 
+			SET timelimit = $timelimit 
+			WHERE groupid = $groupid;");
+
+            q.Bind("$groupid", groupid);
+            q.Bind("$timelimit", value);
+
+            hr = q.Step();
+
+            q.Dispose();
+            d.Dispose();
+        }
     }
 
     /// <summary>
@@ -180,6 +201,26 @@ public partial class dbGroupInfo : IComparable
             d.Dispose();
 
             return retval;
+        }
+        set
+        {
+            database d = null;
+            SqliteQuery q = null;
+            Int32 hr;
+
+            d = new database();
+
+            q = d.Prepare(@"UPDATE defined_groups 
+			SET interval = $interval 
+			WHERE groupid = $groupid;");
+
+            q.Bind("$groupid", groupid);
+            q.Bind("$interval", value);
+
+            hr = q.Step();
+
+            q.Dispose();
+            d.Dispose();
         }
     }
 

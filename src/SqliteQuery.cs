@@ -1,5 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
+using System.Security.Cryptography;
+using System.Text;
 
 /// <summary>
 /// Wraps one prepared statement handle; the owning SqliteDb tracks its active queries so they can
@@ -143,6 +145,29 @@ System.Runtime.InteropServices.CallingConvention.Cdecl, ExactSpelling=true)]
     [DllImport("sqlite3.dll", CallingConvention=CallingConvention.Cdecl, ExactSpelling=true)]
     static extern unsafe int sqlite3_column_bytes (IntPtr sqlite3_stmt, int column);
 
+    [DllImport("sqlite3.dll", CallingConvention=CallingConvention.Cdecl, CharSet=CharSet.Ansi, ExactSpelling=true)]
+    static extern int sqlite3_bind_parameter_index(IntPtr sqlite3_stmt, string name);
+
+    [DllImport("sqlite3.dll", CallingConvention=CallingConvention.Cdecl, ExactSpelling=true)]
+    static extern int sqlite3_bind_int64(IntPtr sqlite3_stmt, int index, Int64 value);
+
+    [DllImport("sqlite3.dll", CallingConvention=CallingConvention.Cdecl, ExactSpelling=true)]
+    static extern int sqlite3_bind_int(IntPtr sqlite3_stmt, int index, int value);
+
+    // The destructor argument -1 is SQLITE_TRANSIENT: SQLite takes its own copy of the value.
+    [DllImport("sqlite3.dll", CallingConvention=CallingConvention.Cdecl, CharSet=CharSet.Unicode, ExactSpelling=true)]
+    static extern int sqlite3_bind_text16(IntPtr sqlite3_stmt, int index, string value, int nBytes, IntPtr destructor);
+
+    [DllImport("sqlite3.dll", CallingConvention=CallingConvention.Cdecl, ExactSpelling=true)]
+    static extern int sqlite3_bind_blob(IntPtr sqlite3_stmt, int index, byte[] value, int nBytes, IntPtr destructor);
+
+    [DllImport("sqlite3.dll", CallingConvention=CallingConvention.Cdecl, ExactSpelling=true)]
+    static extern int sqlite3_bind_null(IntPtr sqlite3_stmt, int index);
+
+    [DllImport("msvcrt.dll", CallingConvention=CallingConvention.Cdecl, EntryPoint="free", 
+        ExactSpelling=true)]
+    private static extern unsafe void free(void* block);
+
     // Use C# destructor syntax for finalization code.
     // This destructor will run only if the Dispose method 
     // does not get called.
@@ -189,5 +214,56 @@ System.Runtime.InteropServices.CallingConvention.Cdecl, ExactSpelling=true)]
         memcpy(copy, blob, (uint)rc);
         *length = rc;
         return copy;
+    }
+    /// <summary>
+    /// Binds a named parameter; a bind that SQLite refuses, such as an unknown name, throws.
+    /// </summary>
+    public void Bind(string name, Int64 value)
+    {
+        Check(sqlite3_bind_int64(stmt, sqlite3_bind_parameter_index(stmt, name), value));
+    }
+    public void Bind(string name, int value)
+    {
+        Check(sqlite3_bind_int(stmt, sqlite3_bind_parameter_index(stmt, name), value));
+    }
+    /// <summary>
+    /// A null string binds NULL.
+    /// </summary>
+    public void Bind(string name, string value)
+    {
+        int index;
+
+        index = sqlite3_bind_parameter_index(stmt, name);
+        if (value == null)
+            Check(sqlite3_bind_null(stmt, index));
+        else
+            Check(sqlite3_bind_text16(stmt, index, value, value.Length * 2, new IntPtr(-1)));
+    }
+    /// <summary>
+    /// Stores the text protected for the current user, as a blob that only ColumnPasswd reads back.
+    /// </summary>
+    public void BindPasswd(string name, string value)
+    {
+        byte[] blob;
+
+        blob = ProtectedData.Protect(Encoding.UTF8.GetBytes(value), null, DataProtectionScope.CurrentUser);
+        Check(sqlite3_bind_blob(stmt, sqlite3_bind_parameter_index(stmt, name), blob, blob.Length, new IntPtr(-1)));
+    }
+    public unsafe string ColumnPasswd(int column)
+    {
+        int length;
+        void *copy;
+        byte[] blob;
+
+        copy = ColumnBlob(column, &length);
+        blob = new byte[length];
+        Marshal.Copy((IntPtr)copy, blob, 0, length);
+        free(copy);
+        return Encoding.UTF8.GetString(ProtectedData.Unprotect(blob, null, DataProtectionScope.CurrentUser));
+    }
+    void Check(int rc)
+    {
+        if (rc != 0)
+            throw new SqliteError(rc, db.ErrMsg);
     }
 }

@@ -10,7 +10,7 @@ public class database : SqliteDb {
   static bool created = false;
 
   /// <summary>
-  /// On failure here, kt is called before rethrowing.
+  /// On failure here, Dispose is called before rethrowing.
   /// </summary>
   public database( ) {
     try
@@ -19,7 +19,7 @@ public class database : SqliteDb {
     }
     catch
     {
-        this.kt( );
+        this.Dispose( );
         throw;
     }
   }
@@ -2581,6 +2581,6 @@ public class database : SqliteDb {
   
   public void lj() {
       GC.SuppressFinalize(this);
-      Finalize();
+      Dispose();
   }
 }

@@ -11,3 +11,9 @@ public enum TimeSheetStatus
 }
 
 public delegate void MessageDelegate(string Message, bool Error);
+
+public enum TSButtonStates
+{
+    Unchecked = 0,
+    Checked = 1
+}

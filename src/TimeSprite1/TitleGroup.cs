@@ -7,7 +7,6 @@ namespace TimeSprite1
 	using System.Text.RegularExpressions;
 	using System.Drawing;
 	using System.Windows.Forms;
-	using Infralution.Controls;
 
 	/// <summary>
 	/// A title group is a set of similar window titles that can be broken down further or classified into categories
