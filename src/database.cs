@@ -928,6 +928,7 @@ public class database : SqliteDb {
     while (Q.Step( )==Sqlite.ROW) {
       temp = new FBCase((long)Q.ColumnInt(0), Q.ColumnText(1));
       temp.Priority = Q.ColumnInt(2);
+      temp.Open = true;
       temp.LastRef = Q.ColumnInt64(3);
 
       L.Add(temp);
@@ -1614,7 +1615,7 @@ public class database : SqliteDb {
 
     // The position of the first '*' or '#' is stored as wildcard; NULL marks an exact title, so it
     // decides which lookup the mapping takes part in.
-    starpos = New.IndexOfAny(chars);
+    starpos = trim_New.IndexOfAny(chars);
 
     if (starpos!=-1)
     {
