@@ -52,6 +52,7 @@ public class database : SqliteDb {
 					 ixDefinedGroups INTEGER);");
 
       this.UserVersion=1;
+      created=true;
       } 
 
     // These steps must stay in this order and keep their numbers; a file at any version resumes
@@ -741,7 +742,7 @@ public class database : SqliteDb {
     while (Q.Step( )==Sqlite.ROW) {
 	  temp=new ExportRecord();
 
-	  temp.Time = Q.ColumnInt64(0);
+	  temp.Time = (Q.ColumnInt64(0) - new DateTime(1970, 1, 1).Ticks) / TimeSpan.TicksPerMillisecond;
 	  temp.Window = Q.ColumnText(1);
 	  temp.Process = Q.ColumnText(2);
 	  temp.Group = Q.ColumnText(3);

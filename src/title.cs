@@ -8,8 +8,7 @@ using System.Text.RegularExpressions;
 public class title
 {
 	/// <summary>
-	/// obs counts observations, and FormattedTime passes it to TimeFmt.TimeString as the time
-	/// value.
+	/// obs counts observations, each about a minute apart, so FormattedTime shows obs * 60 seconds.
 	/// </summary>
 	int obs;
 	float percent;
@@ -167,7 +166,7 @@ public class title
 	{
 		get
 		{
-			return TimeFmt.TimeString(obs);
+			return TimeFmt.TimeString(obs * 60);
 		}
 	}
 	/// <summary>

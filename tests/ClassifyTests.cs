@@ -28,7 +28,7 @@ public class ClassifyTests
         Assert.Equal(2, groups.Count);
         TitleGroup mail = (TitleGroup)groups[0], word = (TitleGroup)groups[1];
         Assert.Equal("Mail", mail.Common);
-        Assert.Equal("00:00:04", mail.FormattedTime);
+        Assert.Equal("00:04:00", mail.FormattedTime);
         Assert.Equal(new[] { "Inbox", "Sent" }, new[] { ((title)mail.Members[0]).ShortTitle, ((title)mail.Members[1]).ShortTitle });
         Assert.Equal("Word", word.Common);
         Assert.Equal(3, word.TotalTime);

@@ -134,7 +134,7 @@ public class GroupTests
     }
 
     [Fact]
-    public void ReminderFallsDueOnceAtTheLimitOrEveryInterval()
+    public void ReminderFallsDueOnceAtTheLimitOrEveryIntervalAfterIt()
     {
         GroupLimitInfo once = new GroupLimitInfo("g", 60, 0);
         once.Time = 59;
@@ -150,6 +150,7 @@ public class GroupTests
         Assert.False(repeating.ReminderDue);
         repeating.Time = 1800;
         Assert.True(repeating.ReminderDue);
+        Assert.False(new GroupLimitInfo("g", 3600, 600) { Time = 600 }.ReminderDue);
 
         GroupLimitInfo none = new GroupLimitInfo("g", 0, 0);
         none.Time = 10000;

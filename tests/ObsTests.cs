@@ -63,7 +63,7 @@ public class ObsTests
             Assert.Equal(4, export.Count);
             ExportRecord e = null;
             foreach (ExportRecord x in export)
-                if (x.Time == t.Ticks)
+                if (x.Time == 1012554000000)
                     e = x;
             Assert.Equal("Obs read group", e.Group);
             Assert.Equal("mail.exe", e.Process);

@@ -49,6 +49,7 @@ public class SchemaTests
         {
             d.Init();
             Assert.Equal(5, d.UserVersion);
+            Assert.True(database.Created);
             d.Retain = 30;
             d.Init();
             Assert.Equal(9999, d.Retain);
@@ -85,6 +86,7 @@ public class SchemaTests
             d.Init();
 
             Assert.Equal(5, d.UserVersion);
+            Assert.False(database.Created);
             ArrayList r = d.GetRecords(t, t.AddHours(1));
             Assert.Equal(3, r.Count);
             Assert.Equal("Planning", ((ActivityRecord)r[1]).Activity);

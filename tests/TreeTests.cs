@@ -31,8 +31,8 @@ public class TreeTests
         foreach (ActivityRecord a in r)
             iv.Children.Add(new Activity(a, iv));
 
-        Assert.Equal(3, y.IntervalTime);
-        Assert.Equal("00:00:03", y.Duration);
+        Assert.Equal(180, y.IntervalTime);
+        Assert.Equal("00:03:00", y.Duration);
         Assert.Equal(new object[] { iv }, y.Intervals.ToArray());
         Assert.Equal(new object[] { iv }, iv.Intervals.ToArray());
         Assert.Equal(3, y.AllChildActivities.Count);

@@ -101,10 +101,10 @@ namespace TimeSprite1
 				// nonzero value to stop repeats.
 				if (limit > 0 && time >= limit && lastreminder == 0 && interval == 0)
 					return true;
-				// With an interval, a reminder is due whenever that much time has passed since
-				// LastReminder, whatever the limit. For example, with interval 600 and
-				// LastReminder 1200, one is due at time 1800.
-				if (interval > 0 && time - lastreminder >= interval)
+				// With an interval, a reminder is due once time has reached the limit (if any) and
+				// that much time has passed since LastReminder. For example, with limit 3600,
+				// interval 600 and LastReminder 3600, the next is due at time 4200.
+				if (interval > 0 && time >= limit && time - lastreminder >= interval)
 					return true;
 				return false;
 			}

@@ -163,9 +163,7 @@ namespace TimeSprite1
 					}
 					else
 					{
-						// Each activity record child counts as one second; for example, 90 records
-						// give 90 seconds.
-						elapsed = Children.Count;
+						elapsed = Children.Count * 60;
 					}
 				}
 				return elapsed;

@@ -94,7 +94,7 @@ namespace TimeSprite1
 		{
 			get
 			{
-				return TimeFmt.TimeString(TotalTime);
+				return TimeFmt.TimeString(TotalTime * 60);
 			}
 		}
 		/// <summary>
