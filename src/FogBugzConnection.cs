@@ -30,6 +30,7 @@ public partial class FogBugzConnection
             {
                 d = new database();
                 _token = d.FogBugzToken;
+                d.Dispose();
             }
 
 

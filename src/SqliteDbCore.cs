@@ -51,6 +51,15 @@ public partial class SqliteDb {
             Exec("COMMIT TRANSACTION");
     }
     /// <summary>
+    /// Leaves one level like ExitTransaction, but the outermost level undoes the transaction.
+    /// </summary>
+    public void RollbackTransaction()
+    {
+        transactionCount--;
+        if (transactionCount == 0)
+            Exec("ROLLBACK TRANSACTION");
+    }
+    /// <summary>
     /// PRAGMA user_version; a pragma takes no bound parameter, so the value is written into it.
     /// </summary>
     public int UserVersion {

@@ -1794,8 +1794,8 @@ public class database : SqliteDb {
   }
 
   /// <summary>
-  /// The group's mappings are removed first; if any sample is still assigned to it, the exception
-  /// is thrown inside the open transaction.
+  /// The group's mappings are removed first; if any sample is still assigned to it, the transaction
+  /// is undone and the exception thrown.
   /// </summary>
   public void DeleteGroup(string Group) {
     SqliteQuery Q=null;
@@ -1818,6 +1818,7 @@ public class database : SqliteDb {
     if (Q.Step( ) == Sqlite.ROW)
     {
       Q.Dispose();
+      RollbackTransaction();
       throw new DatabaseError("Group could not be deleted - records are assigned by time to this group");
     }
 

@@ -42,12 +42,12 @@ public class GroupTests
 
             d.AddObs("Draft - Editor", t);
             d.MapActivityTime(new Activity((ActivityRecord)d.GetRecords(t, t.AddMinutes(1))[0], this), "G5 Authoring");
-            using (database other = TestDb.Open())
-                Assert.Throws<DatabaseError>(() => other.DeleteGroup("G5 Authoring"));
+            Assert.Throws<DatabaseError>(() => d.DeleteGroup("G5 Authoring"));
             Assert.Equal(3, d.GetGroupMembers("G5 Authoring").Count);
 
             d.DeleteGroup("G5 Notes");
-            Assert.False(d.DefinedGroupExists("G5 Notes"));
+            using (database other = TestDb.Open())
+                Assert.False(other.DefinedGroupExists("G5 Notes"));
         }
     }
 

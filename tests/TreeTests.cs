@@ -35,6 +35,10 @@ public class TreeTests
         Assert.Equal("00:03:00", y.Duration);
         Assert.Equal(new object[] { iv }, y.Intervals.ToArray());
         Assert.Equal(new object[] { iv }, iv.Intervals.ToArray());
+        Hour empty = new Hour(first, day);
+        Day flat = new Day(first, m);
+        flat.Children.Add(new Activity(first, flat));
+        Assert.Equal(new object[] { empty, flat }, new Month(first, y) { Children = { empty, flat } }.Intervals.ToArray());
         Assert.Equal(3, y.AllChildActivities.Count);
         Assert.Equal(7, y.AllDescendants.Count);
         Assert.Equal(new object[] { iv.Children[2] }, y.HiddenChildrenWithNotes.ToArray());

@@ -114,8 +114,8 @@ namespace TimeSprite1
 		/// </summary>
 		public virtual ArrayList Intervals
 		{
-			// Every child is cast to TimeInterval, so a node whose children are activity records
-			// throws. A node with no children returns an empty list.
+			// A node with no children, or whose children are activity records, is itself one of
+			// the deepest intervals.
 			get
 			{
 				IEnumerator e;
@@ -124,6 +124,11 @@ namespace TimeSprite1
 				e = null;
 				TimeInterval child = null;
 				result = new ArrayList();
+				if (children.Count == 0 || !(children[0] is TimeInterval))
+				{
+					result.Add(this);
+					return result;
+				}
 				e = children.GetEnumerator();
 				while (e.MoveNext())
 				{
