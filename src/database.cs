@@ -2582,7 +2582,7 @@ public class database : SqliteDb {
     return retval;
   }
   
-  public void lj() {
+  public void Close() {
       GC.SuppressFinalize(this);
       Dispose();
   }
