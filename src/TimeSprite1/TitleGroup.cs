@@ -401,7 +401,7 @@ namespace TimeSprite1
 		public TopPhrase FindBestTitle()
 		{
 			TopPhrase result;
-			int firstcount, lastcount, longest;
+			int firstcount, lastcount;
 			IDictionaryEnumerator lastenum, firstenum;
 			IEnumerator e = null;
 
@@ -419,15 +419,15 @@ namespace TimeSprite1
 					AddPhrase(((title)e.Current).EndPhrase, lastwords);
 				}
 			}
-			longest = 0;
+			firstcount = 0;
 			DictionaryEntry firstentry = new DictionaryEntry();
 			firstenum = firstwords.GetEnumerator();
 			while (firstenum.MoveNext())
 			{
 				int c = ((wordcount)firstenum.Value).Count;
-				if ( c > longest)
+				if ( c > firstcount)
 				{
-					longest = c;
+					firstcount = c;
 					firstentry = firstenum.Entry;
 				}
 			}
@@ -444,7 +444,7 @@ namespace TimeSprite1
 				}
 			}
 			result = new TopPhrase();
-			if (longest < 2 && lastcount < 2)
+			if (firstcount < 2 && lastcount < 2)
 			{
 				result.Start = true;
 				result.Phrase = ((title)members[0]).WindowTitle;
@@ -456,11 +456,11 @@ namespace TimeSprite1
 						result.count = ((title)members[i]).Obs;
 					}
 			}
-			else if (longest >= lastcount)
+			else if (firstcount >= lastcount)
 			{
 				result.Start = true;
 				result.Phrase = (string)firstentry.Key;
-				result.count = longest;
+				result.count = firstcount;
 			}
 			else
 			{
