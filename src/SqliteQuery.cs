@@ -133,7 +133,7 @@ System.Runtime.InteropServices.CallingConvention.Cdecl, ExactSpelling=true)]
         System.Runtime.InteropServices.CallingConvention.Cdecl, EntryPoint="memcpy", 
         CharSet=System.Runtime.InteropServices.CharSet.Ansi, SetLastError=true, 
         ExactSpelling=true)]
-    unsafe static extern void* memcpy(void* param0, void* param1, uint param2);
+    unsafe static extern void* memcpy(void* dest, void* src, uint count);
 
     [DllImport("msvcrt.dll", CallingConvention=CallingConvention.Cdecl, EntryPoint="malloc", 
         CharSet=CharSet.Ansi, SetLastError=true, ExactSpelling=true)]
