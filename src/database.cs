@@ -503,8 +503,7 @@ public class database : SqliteDb {
 	    minticks=Q.ColumnInt64(0);
 	    if (minticks!=0)
 	    {
-	      DateTime t= new DateTime(minticks);
-		  retval=t;
+	      retval=new DateTime(minticks);
 		}
       }
 
@@ -526,8 +525,7 @@ public class database : SqliteDb {
 	    maxticks=Q.ColumnInt64(0);
 	    if (maxticks!=0)
 	    {
-	      DateTime t = new DateTime(maxticks);
-		  retval=t;
+	      retval=new DateTime(maxticks);
 		} 
       }
      
@@ -927,7 +925,7 @@ public class database : SqliteDb {
     L=new ArrayList();
 
     while (Q.Step( )==Sqlite.ROW) {
-      temp = new FBCase((long)Q.ColumnInt(0), Q.ColumnText(1));
+      temp = new FBCase(Q.ColumnInt(0), Q.ColumnText(1));
       temp.Priority = Q.ColumnInt(2);
       temp.Open = true;
       temp.LastRef = Q.ColumnInt64(3);
@@ -951,7 +949,7 @@ public class database : SqliteDb {
     L=new ArrayList();
 
     while (Q.Step( )==Sqlite.ROW) {
-      temp = new FBCase((long)Q.ColumnInt(0), Q.ColumnText(1));
+      temp = new FBCase(Q.ColumnInt(0), Q.ColumnText(1));
       temp.Priority = Q.ColumnInt(2);
       temp.LastRef = Q.ColumnInt64(3);
 
@@ -1414,7 +1412,7 @@ public class database : SqliteDb {
 
     if (Q.Step( )==Sqlite.ROW) {
 	  titlestring = Q.ColumnText(0);
-      retval = new FBCase((long)CaseNo, titlestring);
+      retval = new FBCase(CaseNo, titlestring);
       retval.Priority = Q.ColumnInt(1);
 
       if (Q.ColumnInt(2)==0)
@@ -1623,7 +1621,7 @@ public class database : SqliteDb {
       Q=this.Prepare( @"UPDATE group_map SET wildcard = $pos 
 						WHERE title = $new;" );
       Q.Bind("$new", trim_New);
-      Q.Bind("$pos", (long)starpos);
+      Q.Bind("$pos", starpos);
       Q.Step();
       Q.Dispose();
     }
@@ -1902,7 +1900,7 @@ public class database : SqliteDb {
     // just outside the padded interval can still be tagged.
     activities = GetRecords(Interval.Start.AddSeconds(-11), Interval.End.AddSeconds(71));
 
-    AddCase((long)Interval.CaseNo, Interval.Title);
+    AddCase(Interval.CaseNo, Interval.Title);
 
     delta=0;
 
@@ -1921,7 +1919,7 @@ public class database : SqliteDb {
 		    if (Time.AddTicks(delta).AddSeconds(-41) <= activity.Time && activity.Time < Time.AddTicks(delta).AddSeconds(41))
 		    {
 		        //activity falls within this minute
-		        SetCase(activity.Time.Ticks, (long)Interval.CaseNo, false);
+		        SetCase(activity.Time.Ticks, Interval.CaseNo, false);
 				// The drift of the matched sample becomes the new offset, so synthetic samples
 				// added later follow the same phase as the real ones; e.g. a sample 12 s after the
 				// slot gives delta of 12 s, and the next added sample goes at slot plus 12 s.
@@ -1932,7 +1930,7 @@ public class database : SqliteDb {
 		    else if (Time.AddSeconds(-41) > activity.Time)
 		    {
 		        //we're already past this time so we don't need to add any time
-		        SetCase(activity.Time.Ticks, (long)Interval.CaseNo, false);
+		        SetCase(activity.Time.Ticks, Interval.CaseNo, false);
                 i++;
 		    } 
 		    else
@@ -1944,7 +1942,7 @@ public class database : SqliteDb {
 		            // delegate this is reported and the minute is skipped, without one it
 		            // propagates and stops the loop.
 		            AddObs(Interval.Title, new DateTime(Time.Ticks + delta));
-		            SetCase(new DateTime(Time.Ticks + delta).Ticks, (long)Interval.CaseNo, false);
+		            SetCase(Time.Ticks + delta, Interval.CaseNo, false);
 			    }
 		        catch(DuplicateObsException)
 		        {
@@ -1965,7 +1963,7 @@ public class database : SqliteDb {
 		    try
 		    {
 		        AddObs(Interval.Title, new DateTime(Time.Ticks + delta));
-		        SetCase(new DateTime(Time.Ticks + delta).Ticks, (long)Interval.CaseNo, false);
+		        SetCase(Time.Ticks + delta, Interval.CaseNo, false);
 
 		    }
 		    catch(DuplicateObsException)
@@ -2299,8 +2297,7 @@ public class database : SqliteDb {
 
       if (Q.Step()==Sqlite.ROW) {
 	    ticks=Q.ColumnInt64(0);
-		DateTime t = new DateTime(ticks);
-	    retval=t;
+	    retval=new DateTime(ticks);
 	  } 
 
       Q.Dispose( );
@@ -2348,11 +2345,10 @@ public class database : SqliteDb {
     }
     set {
       SqliteQuery Q=null;
-      bool on = true;
 
       Q=this.Prepare( @"INSERT OR REPLACE INTO settings (setting, value) 
 						VALUES ('fogbugzactive', $active);" );
-      if(value == on)
+      if(value)
       {
         Q.Bind("$active", 1);
       }
@@ -2373,8 +2369,7 @@ public class database : SqliteDb {
   public string FogBugzURL {
     get {
       SqliteQuery Q=null;
-      string retval = null;
-      retval = String.Empty; 
+      string retval = String.Empty;
 
       Q=this.Prepare( @"SELECT value FROM settings 
 						WHERE setting = 'fogbugzURL';" );
@@ -2408,8 +2403,7 @@ public class database : SqliteDb {
   public string FogBugzUser {
     get {
       SqliteQuery Q=null;
-      string retval = null;
-      retval = String.Empty; 
+      string retval = String.Empty;
 
       Q=this.Prepare( @"SELECT value FROM settings 
 						WHERE setting = 'fogbugzUser';" );
@@ -2441,8 +2435,7 @@ public class database : SqliteDb {
   public string FogBugzPassword {
     get {
       SqliteQuery Q=null;
-      string retval = null;
-      retval = String.Empty; 
+      string retval = String.Empty;
 
       Q=this.Prepare( @"SELECT value FROM settings 
 						WHERE setting = 'fogbugzPassword';" );
@@ -2530,8 +2523,6 @@ public class database : SqliteDb {
     get {
       string dir;
       string fn=null;
-
-      dir=null;
 
       dir=Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
       dir=dir + "\\TimeSprite";

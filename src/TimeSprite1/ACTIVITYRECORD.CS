@@ -155,7 +155,6 @@ namespace TimeSprite1
 			
 				FBCase c = null;
 
-				c = null;
 				if (fogbugzcase > 0)
 					c = db.GetCase(fogbugzcase);
 				if (c != null)

@@ -420,8 +420,7 @@ namespace TimeSprite1
             {
                 // Truncated to whole seconds, the same way as in the constructor, so values set
                 // later compare the same as constructed ones.
-                DateTime time_val = new DateTime(value.Year, value.Month, value.Day, value.Hour, value.Minute, value.Second);
-                start = time_val;
+                start = new DateTime(value.Year, value.Month, value.Day, value.Hour, value.Minute, value.Second);
             }
         }
 
@@ -433,8 +432,7 @@ namespace TimeSprite1
             }
             set
             {
-                DateTime time_val = new DateTime(value.Year, value.Month, value.Day, value.Hour, value.Minute, value.Second);
-                end = time_val;
+                end = new DateTime(value.Year, value.Month, value.Day, value.Hour, value.Minute, value.Second);
             }
         }
 
