@@ -332,7 +332,6 @@ public partial class dbGroupInfo : IComparable
             SqliteQuery q = null;
             ArrayList a = null;
             database d = null;
-            Int32 hr;
 
             d = new database();
 

@@ -108,7 +108,7 @@ public partial class SqliteDb : IDisposable {
     }
 
     // This SqliteDb will be cleaned up properly by the garbage collector.
-    new public virtual void Dispose()
+    public virtual void Dispose()
     {
         Dispose(true);
         // This object will be cleaned up by the Dispose method.

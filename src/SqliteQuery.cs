@@ -87,7 +87,7 @@ public class SqliteQuery : IDisposable {
         disposed = true;         
     }
     // This SqliteQuery will be cleaned up properly by the garbage collector.
-    new public virtual void Dispose()
+    public virtual void Dispose()
     {
         Dispose(true);
         // This object will be cleaned up by the Dispose method.

@@ -2507,7 +2507,7 @@ public class database : SqliteDb {
   /// <summary>
   /// Creates the file's folder before opening it.
   /// </summary>
-  public static string Filename {
+  public static new string Filename {
     get {
       return SqliteDb.Filename;
     }

@@ -285,7 +285,6 @@ namespace TimeSprite1
 		public ArrayList Classify(int level)
 		{
 			TitleGroup r;
-			ArrayList allmembers;
 			ArrayList newmembers;
 			TitleGroup rr, nn;
 			ArrayList g = null;
