@@ -11,43 +11,43 @@ public class GroupTests
         DateTime t = new DateTime(2003, 1, 1, 9, 0, 0);
         using (database d = TestDb.Open())
         {
-            long id = d.GetDefinedGroupID("G5 Writing");
-            Assert.Equal(id, d.GetDefinedGroupID("G5 Writing"));
-            Assert.True(d.DefinedGroupExists("G5 Writing"));
-            Assert.False(d.DefinedGroupExists("G5 Nothing"));
+            long id = d.GetDefinedGroupID("Writing");
+            Assert.Equal(id, d.GetDefinedGroupID("Writing"));
+            Assert.True(d.DefinedGroupExists("Writing"));
+            Assert.False(d.DefinedGroupExists("Nothing"));
             Assert.True(d.GroupsUpdated > DateTime.Now.AddMinutes(-1));
 
-            d.MapGroup("Draft - Editor", "G5 Writing");
-            d.MapGroup("Notes - Editor", "G5 Notes");
+            d.MapGroup("Draft - Editor", "Writing");
+            d.MapGroup("Notes - Editor", "Notes");
             Assert.True(d.GroupMemberExists("Notes - Editor"));
             // the title is itself a group: its titles move along with it
-            d.MapGroup("G5 Notes", "G5 Writing");
-            Assert.Equal(new[] { "Draft - Editor", "G5 Notes", "Notes - Editor" }, d.GetGroupMembers("G5 Writing").ToArray());
-            Assert.Empty(d.GetGroupMembers("G5 Notes"));
+            d.MapGroup("Notes", "Writing");
+            Assert.Equal(new[] { "Draft - Editor", "Notes", "Notes - Editor" }, d.GetGroupMembers("Writing").ToArray());
+            Assert.Empty(d.GetGroupMembers("Notes"));
 
-            d.ChangeGroup("G5 Writing", "G5 Authoring");
-            Assert.Equal(3, d.GetGroupMembers("G5 Authoring").Count);
-            Assert.Equal(TimeSheetStatus.Included, d.IncludeGroupInTimesheet("G5 Authoring"));
-            Assert.Equal(TimeSheetStatus.Unclassified, d.IncludeGroupInTimesheet("G5 Nothing"));
-            Assert.Contains("G5 Authoring", d.GetAllUserObs().ToArray());
+            d.ChangeGroup("Writing", "Authoring");
+            Assert.Equal(3, d.GetGroupMembers("Authoring").Count);
+            Assert.Equal(TimeSheetStatus.Included, d.IncludeGroupInTimesheet("Authoring"));
+            Assert.Equal(TimeSheetStatus.Unclassified, d.IncludeGroupInTimesheet("Nothing"));
+            Assert.Contains("Authoring", d.GetAllUserObs().ToArray());
             bool listed = false;
             foreach (dbGroupInfo g in d.GetDefinedGroups())
-                listed |= g.GroupName == "G5 Authoring";
+                listed |= g.GroupName == "Authoring";
             Assert.True(listed);
 
-            d.UpdateGroupLastPicked("G5 Notes");
-            Assert.Equal("G5 Notes", d.GetUserObs()[0]);
+            d.UpdateGroupLastPicked("Notes");
+            Assert.Equal("Notes", d.GetUserObs()[0]);
             d.UpdateGroupLastPicked(id);
-            Assert.Equal("G5 Authoring", d.GetUserObs()[0]);
+            Assert.Equal("Authoring", d.GetUserObs()[0]);
 
             d.AddObs("Draft - Editor", t);
-            d.MapActivityTime(new Activity((ActivityRecord)d.GetRecords(t, t.AddMinutes(1))[0], this), "G5 Authoring");
-            Assert.Throws<DatabaseError>(() => d.DeleteGroup("G5 Authoring"));
-            Assert.Equal(3, d.GetGroupMembers("G5 Authoring").Count);
+            d.MapActivityTime(new Activity((ActivityRecord)d.GetRecords(t, t.AddMinutes(1))[0], this), "Authoring");
+            Assert.Throws<DatabaseError>(() => d.DeleteGroup("Authoring"));
+            Assert.Equal(3, d.GetGroupMembers("Authoring").Count);
 
-            d.DeleteGroup("G5 Notes");
+            d.DeleteGroup("Notes");
             using (database other = TestDb.Open())
-                Assert.False(other.DefinedGroupExists("G5 Notes"));
+                Assert.False(other.DefinedGroupExists("Notes"));
         }
     }
 
@@ -56,13 +56,13 @@ public class GroupTests
     {
         using (database d = TestDb.Open())
         {
-            d.MapGroup("Build 1 - G6 CI", "G6 Exact");
-            d.MapGroup("G6 placeholder one", "G6 Builds");
-            d.MapGroup("G6 placeholder two", "G6 Any");
-            GroupMember builds = (GroupMember)new dbGroupInfo(d.GetDefinedGroupID("G6 Builds")).GroupMembers[0];
-            GroupMember any = (GroupMember)new dbGroupInfo(d.GetDefinedGroupID("G6 Any")).GroupMembers[0];
+            d.MapGroup("Build 1 - CI", "Exact");
+            d.MapGroup("placeholder one", "Builds");
+            d.MapGroup("placeholder two", "Any");
+            GroupMember builds = (GroupMember)new dbGroupInfo(d.GetDefinedGroupID("Builds")).GroupMembers[0];
+            GroupMember any = (GroupMember)new dbGroupInfo(d.GetDefinedGroupID("Any")).GroupMembers[0];
             builds.Title = " Build #*";
-            any.Title = "*- G6 CI";
+            any.Title = "*- CI";
             Assert.Throws<ArgumentException>(() => any.Title = "  ");
 
             SqliteQuery q = d.Prepare("SELECT wildcard FROM group_map WHERE title = $title;");
@@ -71,16 +71,16 @@ public class GroupTests
             Assert.Equal(6, q.ColumnInt(0));
             q.Dispose();
 
-            Assert.Equal("G6 Exact", d.GetMappedGroup("Build 1 - G6 CI"));
-            Assert.Equal("G6 Builds", d.GetMappedGroup("Build 22 - G6 CI"));
-            Assert.Equal("G6 Any", d.GetMappedGroup("Build x - G6 CI"));
-            Assert.Null(d.GetMappedGroup("G6 unmapped"));
+            Assert.Equal("Exact", d.GetMappedGroup("Build 1 - CI"));
+            Assert.Equal("Builds", d.GetMappedGroup("Build 22 - CI"));
+            Assert.Equal("Any", d.GetMappedGroup("Build x - CI"));
+            Assert.Null(d.GetMappedGroup("unmapped"));
 
-            Assert.Equal("G6 Exact", d.GetSpecificMap()["Build 1 - G6 CI"]);
+            Assert.Equal("Exact", d.GetSpecificMap()["Build 1 - CI"]);
             Assert.False(d.GetSpecificMap().ContainsKey("Build #*"));
             bool listed = false;
             foreach (WildcardMap m in d.GetWildcardMap())
-                listed |= m.Group == "G6 Builds" && m.Match("Build 3 - anything");
+                listed |= m.Group == "Builds" && m.Match("Build 3 - anything");
             Assert.True(listed);
         }
     }
@@ -101,16 +101,16 @@ public class GroupTests
     {
         using (database d = TestDb.Open())
         {
-            dbGroupInfo g = new dbGroupInfo(d.GetDefinedGroupID("G7 Limits"));
-            Assert.Equal("G7 Limits", g.GroupName);
+            dbGroupInfo g = new dbGroupInfo(d.GetDefinedGroupID("Limits"));
+            Assert.Equal("Limits", g.GroupName);
             g.STimeLimit = "90";
             g.SReminderInterval = "15";
             Assert.Equal(90, g.TimeLimit);
             Assert.Equal("15", g.SReminderInterval);
-            GroupLimitInfo limits = d.GetGroupLimits("G7 Limits");
+            GroupLimitInfo limits = d.GetGroupLimits("Limits");
             Assert.Equal(90, limits.Limit);
             Assert.Equal(15, limits.Interval);
-            Assert.Null(d.GetGroupLimits("G7 none"));
+            Assert.Null(d.GetGroupLimits("none"));
 
             g.STimeLimit = "  ";
             Assert.Equal(0, g.TimeLimit);
@@ -119,17 +119,17 @@ public class GroupTests
 
             g.Timesheet = false;
             Assert.False(g.Timesheet);
-            Assert.Equal(TimeSheetStatus.Excluded, d.IncludeGroupInTimesheet("G7 Limits"));
+            Assert.Equal(TimeSheetStatus.Excluded, d.IncludeGroupInTimesheet("Limits"));
 
-            d.MapGroup("G7 title", "G7 Limits");
+            d.MapGroup("title", "Limits");
             GroupMember member = (GroupMember)g.GroupMembers[0];
-            Assert.Equal("G7 title", member.Title);
+            Assert.Equal("title", member.Title);
             Assert.Same(g, member.Parent);
 
-            ArrayList sorted = new ArrayList { new dbGroupInfo(d.GetDefinedGroupID("G7 Beta")), g, new dbGroupInfo(d.GetDefinedGroupID("G7 Alpha")) };
+            ArrayList sorted = new ArrayList { new dbGroupInfo(d.GetDefinedGroupID("Beta")), g, new dbGroupInfo(d.GetDefinedGroupID("Alpha")) };
             sorted.Sort();
-            Assert.Equal("G7 Alpha", ((dbGroupInfo)sorted[0]).GroupName);
-            Assert.Equal("G7 Limits", ((dbGroupInfo)sorted[2]).GroupName);
+            Assert.Equal("Alpha", ((dbGroupInfo)sorted[0]).GroupName);
+            Assert.Equal("Limits", ((dbGroupInfo)sorted[2]).GroupName);
         }
     }
 
